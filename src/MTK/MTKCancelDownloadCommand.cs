@@ -1,0 +1,9 @@
+using LoggerLib.NMEA;
+
+namespace LoggerLib.MTK {
+    /// <summary>
+    /// Command to cancel the ongoing log download
+    /// </summary>
+    class MTKCancelDownloadCommand : DeviceCommand {
+    }
+}

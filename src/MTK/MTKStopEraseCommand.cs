@@ -1,0 +1,9 @@
+using LoggerLib.NMEA;
+
+namespace LoggerLib.MTK {
+    /// <summary>
+    /// Command to stop an ongoing MTK erase cycle
+    /// </summary>
+    class MTKStopEraseCommand : DeviceCommand {
+    }
+}

@@ -1,0 +1,17 @@
+namespace LoggerLib.TELDEVIA
+{
+    public class TELDEVIAGetModelID : TELDEVIAAbstractCommand
+    {
+        public TELDEVIAGetModelID()
+        {
+            NmeaString = string.Format("PTSI{0:000},{1}", LoggerConstants.TELDEVIA_QUERY_MODEL, "TELDEVIA");
+        }
+
+        public override bool IsAck(string NMEA)
+        {
+            // The reply arrives under the SEND_MODEL code rather than the query code, so any PTSI
+            // sentence with that code acknowledges.
+            return (NMEA != null && NMEA.StartsWith(string.Format("PTSI{0:000},", LoggerConstants.TELDEVIA_SEND_MODEL)));
+        }
+    }
+}

@@ -1,4 +1,5 @@
 using LoggerLib.MTK;
+using LoggerLib.Skytraq;
 using LoggerLib.TELDEVIA;
 
 namespace LoggerLib {

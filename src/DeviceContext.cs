@@ -25,11 +25,14 @@ namespace LoggerLib
         public string deviceReference { get; private set; }
         public bool IsDisposed { get; protected set; }
 
+        public LoggerInfo LoggerInfo { get; private set; }
+
         internal DeviceContext(string deviceType, string deviceReference)
         {
             this.deviceType = deviceType;
             this.deviceReference = deviceReference;
             SerialBuffer = new SerialReadBuffer(this);
+            LoggerInfo = new LoggerInfo();
             state = new NMEAReaderState();
 
             // The queue exists before the timer starts, so the first tick, 100 ms later and then

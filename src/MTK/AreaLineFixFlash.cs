@@ -17,7 +17,7 @@ namespace LoggerLib.MTK
             // acknowledgement, both bundled as one multi-command.
             DeviceCommand bc = new MTKMultiCommand(new DeviceCommand[2] { tcmd, ack }, true, false);
 
-            context.doCommand(bc);
+            context.execute(bc);
         }
     }
 }

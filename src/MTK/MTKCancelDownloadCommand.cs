@@ -5,5 +5,9 @@ namespace LoggerLib.MTK {
     /// Command to cancel the ongoing log download
     /// </summary>
     class MTKCancelDownloadCommand : DeviceCommand {
+
+        public override void execute(DeviceContext context) {
+            ((MTKModel) context.deviceModel).mtkLogHandler.cancelGetLog();
+        }
     }
 }

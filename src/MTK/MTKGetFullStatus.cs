@@ -23,12 +23,12 @@ namespace LoggerLib.MTK
             DeviceCommand _getUserInfo = new MTKGetUserId(1, ((context.LoggerInfo.IsStaticHardwareModel)? MTKConstants.FIRMWARE_GSD4e : MTKConstants.FIRMWARE_MTK));
             DeviceCommand bc = new MTKAckCommand(MTKConstants.PMTK_DT_FIX_CTL, true);
 
-            context.doCommand(_getLoggerStatus);
-            context.doCommand(_getLoggerInfo);
-            context.doCommand(_getLoggerPreferences);
-            context.doCommand(_getGpsConfiguration);
-            context.doCommand(_getUserInfo);
-            context.doCommand(bc);
+            context.execute(_getLoggerStatus);
+            context.execute(_getLoggerInfo);
+            context.execute(_getLoggerPreferences);
+            context.execute(_getGpsConfiguration);
+            context.execute(_getUserInfo);
+            context.execute(bc);
         }
     }
 }

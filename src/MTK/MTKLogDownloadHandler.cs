@@ -412,7 +412,7 @@ namespace LoggerLib.MTK {
         /// Acts only while awaiting the answer. Overwrite empties the stream and restarts at 0; the
         /// next idle run() rewinds the request address to match.
         /// </summary>
-        protected void replyToOkToOverwrite(bool overwrite) {
+        public void replyToOkToOverwrite(bool overwrite) {
             if (logContext.logState == C_LOG_DATA_NOT_SAME_WAITING_FOR_REPLY) {
                 if (overwrite) {
                     Stream oStream = logContext.logStream;
@@ -471,7 +471,7 @@ namespace LoggerLib.MTK {
             }
 		}
 
-	    protected void cancelGetLog() {
+	    public void cancelGetLog() {
             endGetLog(GpsEvent.LOG_DOWNLOAD_CANCELED);
         }
 

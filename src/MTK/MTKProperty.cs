@@ -148,6 +148,11 @@ namespace LoggerLib.MTK
 		/// <summary>
 		/// Flash Ack on Storage Completion
 		/// </summary>
-		DATA_FLASH_STATUS
+		DATA_FLASH_STATUS,
+
+		/// <summary>
+		/// latitude, the last member: MTKController's polling cycle ends here
+		/// </summary>
+		DATA_LATITUDE
 	}
 }

@@ -4,6 +4,6 @@ namespace LoggerLib.MTK {
     /// <summary>
     /// Command to erase after a "data in use" recipient
     /// </summary>
-    class MTKRecoveryEraseCommand : DeviceCommand {
+    class MTKRecoveryEraseCommand : MTKEraseCommand {
     }
 }

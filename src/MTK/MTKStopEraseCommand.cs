@@ -4,6 +4,6 @@ namespace LoggerLib.MTK {
     /// <summary>
     /// Command to stop an ongoing MTK erase cycle
     /// </summary>
-    class MTKStopEraseCommand : DeviceCommand {
+    class MTKStopEraseCommand : MTKStopWaitingForErase {
     }
 }

@@ -7,6 +7,15 @@ namespace LoggerLib.Skytraq
         protected byte[] payload;
 
         /// <summary>
+        /// Every Skytraq command is acknowledged, so it waits in the sent list until its ACK or
+        /// NACK comes.
+        /// </summary>
+        public SkytraqBinCommand()
+        {
+            HasAck = true;
+        }
+
+        /// <summary>
         /// Rebuilt on every access from the current cmd and payload, so later payload changes show
         /// up in Message and ToString.
         /// </summary>

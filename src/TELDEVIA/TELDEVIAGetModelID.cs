@@ -4,14 +4,14 @@ namespace LoggerLib.TELDEVIA
     {
         public TELDEVIAGetModelID()
         {
-            NmeaString = string.Format("PTSI{0:000},{1}", LoggerConstants.TELDEVIA_QUERY_MODEL, "TELDEVIA");
+            NmeaString = string.Format("PTSI{0:000},{1}", TELDEVIAConstants.TELDEVIA_CMD_Q_MODEL, "TELDEVIA");
         }
 
         public override bool IsAck(string NMEA)
         {
             // The reply arrives under the SEND_MODEL code rather than the query code, so any PTSI
             // sentence with that code acknowledges.
-            return (NMEA != null && NMEA.StartsWith(string.Format("PTSI{0:000},", LoggerConstants.TELDEVIA_SEND_MODEL)));
+            return (NMEA != null && NMEA.StartsWith(string.Format("PTSI{0:000},", TELDEVIAConstants.TELDEVIA_CMD_DT_MODEL)));
         }
     }
 }

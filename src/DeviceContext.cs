@@ -348,6 +348,11 @@ namespace LoggerLib
             {
                 mph(this, msg);
             }
+            EventHandler exceptionHandler = loggerExceptionEvent;
+            if (exceptionHandler != null)
+            {
+                exceptionHandler(this, msg);
+            }
         }
 
         private event EventHandler<RcvdDataPacketEventArgs> rcvdDataPacketHandlers;

@@ -47,7 +47,10 @@ namespace LoggerLib
                 }
             }
         }
-        readonly GPSRecord gpsPos = new GPSRecord();
+        /// <summary>
+        /// The position analyseNMEA fills in.
+        /// </summary>
+        public GPSRecord gpsPos { get; } = new GPSRecord();
 
         /// <summary>
         /// Analyses the specified NMEA string putting the result in the gpsPos structure.

@@ -236,7 +236,7 @@ namespace LoggerLib.Formats
 			// Name pattern MMddyyhhmmsstt uses a 12-hour clock plus an AM/PM designator, so the
 			// same clock time in the morning and afternoon gives different names. Latitude and
 			// longitude are formatted in the current culture.
-			strTimeStamp = VariableLibrary.currentDirectory + "\\" + Convert.ToDateTime(r.LocalDateTime).ToString("MMddyyhhmmsstt") + "_" + r.Latitude + "_" + r.Longitude + ".txt";
+			strTimeStamp = VariableLibrary.currentDirectory + Path.DirectorySeparatorChar + Convert.ToDateTime(r.LocalDateTime).ToString("MMddyyhhmmsstt") + "_" + r.Latitude + "_" + r.Longitude + ".txt";
 
 			// The append writer below needs the folder to exist.
 			if (!Directory.Exists(VariableLibrary.currentDirectory))

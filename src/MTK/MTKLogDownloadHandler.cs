@@ -570,7 +570,8 @@ namespace LoggerLib.MTK {
             /// </summary>
             public int logRequestAhead {
                 get {
-                    object loRaObj = dc.GetProperty(PARAM_LOG_REQUEST_AHEAD);
+                    object loRaObj;
+                    dc.GetProperty(PARAM_LOG_REQUEST_AHEAD, out loRaObj);
                     int re = 0;
                     if (loRaObj != null) {
                         re = (int) loRaObj;

@@ -272,7 +272,7 @@ namespace LoggerLib.NMEA
                 }
                 try
                 {
-                    if (sNmea[4].Length != 0) //lat
+                    if (sNmea[2].Length != 0) //lat
                     {
                         setLatitude(gpsRec, sNmea[2], sNmea[3]);
                         found |= VALID_LAT;

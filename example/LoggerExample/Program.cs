@@ -99,7 +99,10 @@ namespace LoggerExample
                                 }
                             }
                         }
-                        Console.WriteLine("device {0}", ((MTKModel) dc.deviceModel).device);
+                        if (type == DeviceContext.DEVICE_TYPE_TELDEVIA)
+                        {
+                            Console.WriteLine("model {0}", ((MTKModel) dc.deviceModel).device);
+                        }
                         writeTracks(positions, output);
                     }
 

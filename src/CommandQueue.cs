@@ -11,9 +11,16 @@ namespace LoggerLib
     public class CommandQueue
     {
         /// <summary>
-        /// A sent command that got no answer within this time is dropped.
+        /// A sent command that got no answer within this time, plus the time the longest answer
+        /// takes on the line, is dropped.
         /// </summary>
         private static readonly TimeSpan AckTimeOut = TimeSpan.FromSeconds(3);
+
+        /// <summary>
+        /// The longest answer in bytes: a Skytraq 4 KiB log sector, or an MTK log line of 0x800
+        /// bytes written as hexadecimal.
+        /// </summary>
+        private const int LongestAnswerBytes = 4096;
 
         private readonly DeviceContext dc;
         private readonly object lockObject = new object();
@@ -65,7 +72,7 @@ namespace LoggerLib
             DeviceCommand cmd;
             lock (lockObject)
             {
-                if (sentCmds.Count > 0 && DateTime.Now - lastSentTime > AckTimeOut)
+                if (sentCmds.Count > 0 && DateTime.Now - lastSentTime > AckTimeOut + longestAnswerTime())
                 {
                     LoggerLibUtils.debugInfo("Time-out, dropped " + sentCmds[0]);
                     sentCmds.RemoveAt(0);
@@ -99,6 +106,16 @@ namespace LoggerLib
             {
                 dc.OnLoggerException(e);
             }
+        }
+
+        /// <summary>
+        /// At 10 bits a byte: about 4.3 s at 9600 baud, 0.36 s at 115200. Nothing is on the way
+        /// while no connection is set.
+        /// </summary>
+        private TimeSpan longestAnswerTime()
+        {
+            SerialConnection connection = dc.sp;
+            return connection == null ? TimeSpan.Zero : TimeSpan.FromSeconds(LongestAnswerBytes * 10.0 / connection.Speed);
         }
 
         private void addAwaitingAnswer(DeviceCommand cmd)

@@ -52,7 +52,7 @@ namespace LoggerDevice
                 switch (id)
                 {
                     case 0x01: case 0x2D: break;
-                    case 0x05: BaudRateCode = body[1]; break;
+                    case 0x05: LineSpeed = BaudRates[body[1]]; break;
                     case 0x18:
                         lock (stateLock)
                         {

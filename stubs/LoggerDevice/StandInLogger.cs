@@ -65,8 +65,10 @@ namespace LoggerDevice
         public int DgpsMode { get; private set; } = 0;
         public int SbasEnabled { get; private set; } = 0;
         public int DatumMode { get; private set; } = 0;
-        /// <summary>Skytraq baud rate code (0..6) last set, -1 until set.</summary>
-        public int BaudRateCode { get; private set; } = -1;
+        /// <summary>The Skytraq baud rate codes 0 to 6.</summary>
+        static readonly int[] BaudRates = { 4800, 9600, 19200, 38400, 57600, 115200, 230400 };
+        /// <summary>The baud rate last set (Skytraq), 0 until set: answers go out at full speed.</summary>
+        public int LineSpeed { get; private set; }
         public string MtkRelease { get; } = "AXN_1.0-B_1.3_C01";
         public string TeldeviaModel { get; } = "TSI-LOGGER";
 
@@ -127,15 +129,25 @@ namespace LoggerDevice
             }
         }
 
-        /// <summary>All writes go through here, one at a time.</summary>
+        /// <summary>
+        /// All writes go through here, one at a time. Once a line speed is set, the bytes leave at
+        /// that speed, 10 bits a byte, in pieces of a tenth of a second, as on a real line.
+        /// </summary>
         void Write(byte[] data)
         {
             lock (writeLock)
             {
                 try
                 {
-                    if (!stopped)
-                        stream.Write(data, 0, data.Length);
+                    int speed = LineSpeed;
+                    int piece = speed == 0 ? data.Length : speed / 100;
+                    for (int offset = 0; offset < data.Length && !stopped; offset += piece)
+                    {
+                        int count = Math.Min(piece, data.Length - offset);
+                        stream.Write(data, offset, count);
+                        if (speed != 0)
+                            Thread.Sleep(count * 10000 / speed);
+                    }
                 }
                 catch (Exception e) when (stopped || e is IOException || e is ObjectDisposedException)
                 {

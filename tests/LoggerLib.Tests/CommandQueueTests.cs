@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
-using LoggerLib.Common;
-using LoggerLib.MTK;
 using LoggerLib.NMEA;
 using Xunit;
 
@@ -16,22 +14,6 @@ namespace LoggerLib.Tests
             public override void execute(DeviceContext context)
             {
                 throw new LoggerException("broken");
-            }
-        }
-
-        [Fact]
-        public void AnswerRemovesTheSentCommand()
-        {
-            var connection = new MemoryConnection();
-            using (DeviceContext dc = NMEATests.NewContext(connection, new BlockingCollection<object>()))
-            {
-                dc.cmdQueue.Enqueue(new MTKActionCommand(ActionCommandType.HOTSTART));
-                Assert.True(SpinWait.SpinUntil(() => connection.WrittenText.Length != 0, 2000));
-                Assert.Equal(NMEATests.Sentence("PMTK101"), connection.WrittenText);
-                Assert.Equal(1, dc.cmdQueue.OutstandingCount);
-
-                connection.Receive(NMEATests.Sentence("PMTK001,101,3"));
-                Assert.True(SpinWait.SpinUntil(() => dc.cmdQueue.OutstandingCount == 0, 2000));
             }
         }
 

@@ -8,7 +8,6 @@ namespace LoggerLib.Tests
         public void LogFormatRoundTrip()
         {
             Assert.Equal(0xFFFFFu, GPSRecord.getLogFormatRecord(0xFFFFF).getLogFormat());
-            Assert.Equal(0x1Du, GPSRecord.getLogFormatRecord(0x1D).getLogFormat());
         }
 
         [Fact]

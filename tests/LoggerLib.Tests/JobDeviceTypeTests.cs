@@ -37,7 +37,7 @@ namespace LoggerLib.Tests
         [Fact]
         public void SkytraqCommandsStatusAndDownload()
         {
-            using (var link = new LoggerLink("skytraq6", LoggerLink.Image(10000)))
+            using (var link = new LoggerLink("skytraq6", LoggerLink.Image(5000)))
             {
                 var model = (SkytraqVenus6Model) link.Context.deviceModel;
                 link.Context.execute(new SkytraqCmdRestart());
@@ -49,18 +49,20 @@ namespace LoggerLib.Tests
                 LoggerLink.WaitFor(() => link.Context.cmdQueue.OutstandingCount == 0 && model.memSize != 0, "the answers", 2);
                 Assert.Equal(new byte[] {0x01, 0x2D, 0x18, 0x05, 0x17}, link.Logger.ReceivedIds);
                 Assert.Equal(9600, link.Connection.Speed);
-                Assert.Equal(1, link.Logger.BaudRateCode);
-                Assert.Equal(10000, model.memUsed);
+                Assert.Equal(9600, link.Logger.LineSpeed);
+                Assert.Equal(5000, model.memUsed);
                 Assert.Equal(256 * 4096, model.memSize);
                 Assert.Equal(3600, model.MaxTime);
                 Assert.Equal(1, model.MinSpeed);
                 Assert.True(model.IsDataLogEnabled);
 
+                // At 9600 baud a sector takes longer than the three seconds an answer is awaited.
                 var stream = new MemoryStreamAlwaysOpen();
                 model.initLogDownload(stream, 0, model.memUsed - 1, 4096, false);
                 link.WaitForEvent(GpsEvent.LOG_DOWNLOAD_SUCCESS);
                 Assert.Equal(GpsEvent.LOG_DOWNLOAD_DONE, link.Events.Take());
-                Assert.Equal(link.Logger.Memory.Take(3 * 4096), stream.ToArray());
+                Assert.Equal(link.Logger.Memory.Take(2 * 4096), stream.ToArray());
+                Assert.Equal(2, link.Logger.ReceivedIds.Count(id => id == 0x1D));
             }
         }
     }

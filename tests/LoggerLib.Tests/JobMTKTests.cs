@@ -12,6 +12,9 @@ namespace LoggerLib.Tests
         {
             using (var link = new LoggerLink("transystem", LoggerLink.Image(100)))
             {
+                MTKModel model = (MTKModel) link.Context.deviceModel;
+                link.Context.execute(new MTKRequestDataCommand(MTKProperty.DATA_LOG_STATUS));
+                LoggerLink.WaitFor(() => model.IsLoggingActive, "the logger's status: logging");
                 link.Context.execute(new MTKActionCommand(ActionCommandType.HOTSTART));
                 link.Context.execute(new MTKActionCommand(ActionCommandType.SET_LOG_TIME_INTERVAL, 10));
                 link.Context.execute(new MTKActionCommand(ActionCommandType.STOPLOG));
@@ -22,7 +25,7 @@ namespace LoggerLib.Tests
                 Assert.Contains("$PMTK182,1,3,10*16", link.Logger.Received);
                 Assert.Equal(10, link.Logger.LogTimeInterval);
                 Assert.False(link.Logger.IsLogging);
-                Assert.False(((MTKModel) link.Context.deviceModel).IsLoggingActive);
+                Assert.False(model.IsLoggingActive);
 
                 link.Context.execute(new MTKActionCommand(ActionCommandType.SET_DEVICE_NAME, "TRIP"));
                 LoggerLink.WaitFor(() => "TRIP".Equals(link.Context.GetProperty("device-name", out object name) ? name : null), "the new name read back");

@@ -60,12 +60,7 @@ namespace LoggerLib.Skytraq
                 {
                     continue;
                 }
-                byte checksum = 0;
-                for (int i = 4; i < payloadLength + 4; i++)
-                {
-                    checksum ^= frame[i];
-                }
-                bool isValid = payloadLength > 0 && frame[payloadLength + 4] == checksum
+                bool isValid = payloadLength > 0 && frame[payloadLength + 4] == SkytraqTransportMessageModel.Checksum(frame, payloadLength)
                                && frame[payloadLength + 5] == 0x0D && frame[payloadLength + 6] == 0x0A;
                 byte[] body = isValid ? frame.GetRange(5, payloadLength - 1).ToArray() : null;
                 byte id = frame[4];

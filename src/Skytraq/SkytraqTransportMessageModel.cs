@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace LoggerLib.Skytraq
 {
@@ -36,16 +37,24 @@ namespace LoggerLib.Skytraq
                 message[3] = (byte) payloadLength;
                 message[4] = MessageID;
                 Array.Copy(MessageBody, 0, message, 5, MessageBody.Length);
-                byte checksum = 0;
-                for (int i = 4; i < payloadLength + 4; i++)
-                {
-                    checksum ^= message[i];
-                }
-                message[payloadLength + 4] = checksum;
+                message[payloadLength + 4] = Checksum(message, payloadLength);
                 message[payloadLength + 5] = 0x0D;
                 message[payloadLength + 6] = 0x0A;
                 return message;
             }
+        }
+
+        /// <summary>
+        /// XOR of the payload bytes of a frame, which start at index 4.
+        /// </summary>
+        internal static byte Checksum(IList<byte> frame, int payloadLength)
+        {
+            byte checksum = 0;
+            for (int i = 4; i < payloadLength + 4; i++)
+            {
+                checksum ^= frame[i];
+            }
+            return checksum;
         }
 
         public override string ToString()

@@ -92,15 +92,10 @@ namespace LoggerLib.Tests
                     int size = Convert.ToInt32(reads[answered].Groups[2].Value, 16);
                     string data = string.Concat(Enumerable.Range(address, size).Select(a => (a % 251).ToString("X2")));
                     int shown = firstAnswerWrong && answered == 0 ? address + 0x800 : address;
-                    connection.Receive(sentence(string.Format("PMTK182,8,{0:X8},{1}", shown, data)) + sentence("PMTK001,182,7,3"));
+                    connection.Receive(NMEATests.Sentence(string.Format("PMTK182,8,{0:X8},{1}", shown, data)) + NMEATests.Sentence("PMTK001,182,7,3"));
                 }
                 System.Threading.Thread.Sleep(10);
             }
-        }
-
-        private static string sentence(string body)
-        {
-            return "$" + body + "*" + body.Aggregate(0, (x, c) => x ^ c).ToString("X2") + "\r\n";
         }
 
         [Fact]

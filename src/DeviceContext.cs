@@ -203,7 +203,7 @@ namespace LoggerLib
             lock (_properties)
             {
                 hasOldValue = _properties.TryGetValue(property, out oldValue);
-                if (!hasOldValue || !oldValue.Equals(value))
+                if (!hasOldValue || !Equals(oldValue, value))
                 {
                     _properties[property] = value;
                     OnPropertyChanged(property, oldValue, value);
@@ -440,40 +440,44 @@ namespace LoggerLib
 
         /// <summary>
         /// Delivers queued packets one at a time, in arrival order, on a background thread. A
-        /// handler exception is reported through OnLoggerException and the loop continues.
+        /// handler exception is reported through OnLoggerException and the loop continues. The
+        /// busy lock is released under the exit lock, so a packet queued after the last count check
+        /// finds it free and starts a new emitter.
         /// </summary>
         private void rcvdPacketEmitter()
         {
-            lock (rcvPacketEventSenderBusy)
+            Monitor.Enter(rcvPacketEventSenderBusy);
+            bool hasMore = true;
+            do
             {
-                bool hasMore = true;
-                do
+                object response;
+                lock (queueRvdPackets)
                 {
-                    object response;
-                    lock (queueRvdPackets)
-                    {
-                        response = queueRvdPackets.Count == 0 ? null : queueRvdPackets.Dequeue();
-                    }
+                    response = queueRvdPackets.Count == 0 ? null : queueRvdPackets.Dequeue();
+                }
 
-                    EventHandler<RcvdDataPacketEventArgs> mph = rcvdDataPacketHandlers;
-                    if (response != null && mph != null)
+                EventHandler<RcvdDataPacketEventArgs> mph = rcvdDataPacketHandlers;
+                if (response != null && mph != null)
+                {
+                    try
                     {
-                        try
-                        {
-                            mph(this, new RcvdDataPacketEventArgs {Packet = response});
-                        }
-                        catch (Exception e)
-                        {
-                            OnLoggerException(e);
-                        }
+                        mph(this, new RcvdDataPacketEventArgs {Packet = response});
                     }
+                    catch (Exception e)
+                    {
+                        OnLoggerException(e);
+                    }
+                }
 
-                    lock (evtRcvdPacketEventEmitterExitLock)
+                lock (evtRcvdPacketEventEmitterExitLock)
+                {
+                    hasMore = queueRvdPackets.Count != 0;
+                    if (!hasMore)
                     {
-                        hasMore = queueRvdPackets.Count != 0;
+                        Monitor.Exit(rcvPacketEventSenderBusy);
                     }
-                } while (hasMore);
-            }
+                }
+            } while (hasMore);
         }
 
         private LinkDecoderState _state;

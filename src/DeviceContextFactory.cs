@@ -66,6 +66,7 @@ namespace LoggerLib {
                     return context;
                 } else if (context != null && context.IsDisposed) {
                     contexts.Remove(deviceContextReference);
+                    context = null;
                 }
             }
             foreach (DeviceContextFactoryInterface factory in factories) {

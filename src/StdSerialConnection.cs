@@ -71,6 +71,7 @@ namespace LoggerLib
                 }
                 catch (Exception ) { }
                 sp.Dispose();
+                sp = null;
             }
         }
 

@@ -54,10 +54,9 @@ namespace LoggerExample
                     dc.deviceModel.PropertyChanged += (s, e) => Console.WriteLine("model {0} changed", e.PropertyName);
                     dc.RcvdDataPacketEvent += (s, e) =>
                     {
-                        // The model subscribed first, so it has already read the sentence. A
-                        // sentence with a bad checksum comes as an empty packet and is skipped.
+                        // The model subscribed first, so it has already read the sentence.
                         NMEAData nmea = e.Packet as NMEAData;
-                        if (nmea != null && nmea.Count > 0 && (nmea[0] == "GPRMC" || nmea[0] == "GPGGA"))
+                        if (nmea != null && (nmea[0] == "GPRMC" || nmea[0] == "GPGGA"))
                         {
                             lock (positions)
                             {

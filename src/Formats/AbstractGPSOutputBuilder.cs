@@ -99,7 +99,7 @@ namespace LoggerLib.Formats
             lock (_properties)
             {
                 hasOldValue = _properties.TryGetValue(property, out oldValue);
-                if (!hasOldValue || !oldValue.Equals(value))
+                if (!hasOldValue || !Equals(oldValue, value))
                 {
                     _properties[property] = value;
                     OnPropertyChanged(property, oldValue, value);
@@ -298,9 +298,9 @@ namespace LoggerLib.Formats
                     bool dateWasSet = true;
                     needsToSplitTrack = false;
                     previousDate = date;
-                    // Utc of at least 86400 seconds together with a year no later than 2000 is
-                    // treated as an unset clock.
-                    if (r.HasUtc && r.Utc >= 86400 && t.Year <= 2000)
+                    // A year no later than 2000, the first day of 1970 included, is treated as an
+                    // unset clock.
+                    if (r.HasUtc && t.Year <= 2000)
                     {
                         // ignore GPS time logged before RTC is set.
                         dateWasSet = false;

@@ -278,41 +278,36 @@ namespace LoggerLib.Formats
 				}
 			}
 
-			// A zero coordinate counts as unset, so the first record only seeds prevLat and
-			// prevLon. A point on the equator or prime meridian is handled the same way.
-			if (prevLat != 0.0 && prevLon != 0.0)
+			/*
+			 * Only output a line when the coordinates differ from
+			 * the previous record, to avoid a huge number of
+			 * duplicate lines.
+			 */
+
+			if (prevLat != r.Latitude || prevLon != r.Longitude)
 			{
-				/*
-				 * Only output a line when the coordinates differ from
-				 * the previous record, to avoid a huge number of
-				 * duplicate lines.
-				 */
+				// Reached when latitude or longitude changed. prevLat and prevLon start at 0, so
+				// the first record is written unless it lies at 0,0.
+				string Lat = r.Latitude.ToString();
+				string Long = r.Longitude.ToString();
+				string Date = r.LocalDateTime.ToString();
+				string Elapsed = "0";
+				string kph = r.Speed.ToString();
+				string mph = r.Rcr.ToString();
 
-				if (prevLat != r.Latitude && prevLon != r.Longitude)
+				//this is the location and date being written to a text file
+				using (StreamWriter myFile = new StreamWriter(VariableLibrary.currentTrackTextFileName, true))
 				{
-					// Reached only when both latitude and longitude changed. A change in just one
-					// is treated as a repeat.
-					string Lat = r.Latitude.ToString();
-					string Long = r.Longitude.ToString();
-					string Date = r.LocalDateTime.ToString();
-					string Elapsed = "0";
-					string kph = r.Speed.ToString();
-					string mph = r.Rcr.ToString();
-
-					//this is the location and date being written to a text file
-					using (StreamWriter myFile = new StreamWriter(VariableLibrary.currentTrackTextFileName, true))
-					{
-						// Columns are latitude, longitude, local time, a constant 0, Speed and
-						// Rcr.
-						myFile.WriteLine(Lat + "," + Long + "," + Date + "," + Elapsed + "," + kph + "," + mph);
-					}
+					// Columns are latitude, longitude, local time, a constant 0, Speed and
+					// Rcr.
+					myFile.WriteLine(Lat + "," + Long + "," + Date + "," + Elapsed + "," + kph + "," + mph);
 				}
-				else
-				{
-					// A repeated position keeps the last kept time. If the logger holds still from
-					// 10:00 to 10:05 and then moves, the gap is 5 minutes and a new file starts.
-					this.time = previousDateTime;
-				}
+			}
+			else
+			{
+				// A repeated position keeps the last kept time. If the logger holds still from
+				// 10:00 to 10:05 and then moves, the gap is 5 minutes and a new file starts.
+				this.time = previousDateTime;
 			}
 			// Updated for every record, including those not written.
 			prevLat = r.Latitude;

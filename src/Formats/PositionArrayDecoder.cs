@@ -40,6 +40,7 @@ namespace LoggerLib.Formats
         public override void parseFile(object file, GPSFileConverterInterface gpsFile)
         {
             updateActiveFields();
+            gpsFile.setActiveFileFields(activeFileFields);
             if (Track != null)
             {
                 parseTrack(gpsFile, Track);
@@ -73,7 +74,8 @@ namespace LoggerLib.Formats
         private void updateActiveFields()
         {
             // Starts from a new record on every call, so fields gathered on an earlier pass do not
-            // carry over and the initializer values are replaced.
+            // carry over and the initializer values are replaced. parseFile hands the new record to
+            // the writer.
             activeFileFields = new GPSRecord();
             if (Track != null)
             {
@@ -91,7 +93,6 @@ namespace LoggerLib.Formats
 
         public override void toGPSFile(Stream mFile, GPSFileConverterInterface gpsFile)
         {
-            gpsFile.setActiveFileFields(activeFileFields);
             currentGpsFile = gpsFile;
             // Runs parseFile once per pass until the writer's NextPass returns false.
             do

@@ -88,8 +88,7 @@ namespace LoggerLib.MTK
             Add(new MTKUploadAgpsCommand(agpsData));
         }
         /// <summary>
-        /// Lists the types this class accepts, but SET_SBAS_ENABLED is not listed even though the
-        /// param switch handles it.
+        /// Lists the types this class accepts.
         /// </summary>
         public bool IsSupportedCmd(ActionCommandType cmd)
         {
@@ -112,8 +111,10 @@ namespace LoggerLib.MTK
                 case ActionCommandType.SET_GPS_FIX_INTERVAL:
                 case ActionCommandType.SET_LOG_OVERWRITE:
                 case ActionCommandType.SET_SBAS_TEST_ENABLED:
+                case ActionCommandType.SET_SBAS_ENABLED:
                 case ActionCommandType.SET_POWERSAVE_ENABLED:
                 case ActionCommandType.CANCEL_GETLOG:
+                case ActionCommandType.EPO_CLEAR:
                     return true;
                 default:
                     return false;

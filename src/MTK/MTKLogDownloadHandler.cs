@@ -101,7 +101,7 @@ namespace LoggerLib.MTK {
                     byte[] buf = new byte[1024];
                     do {
                         buf = new byte[1024];
-                        logContext.logStream.Seek(0, SeekOrigin.Begin); // start of file
+                        logContext.logStream.Seek(lastMegStart, SeekOrigin.Begin); // start of the block
                         int n = logContext.logStream.Read(buf, 0, buf.Length);
                         dataFound = n >= 2;
                         if(dataFound)
@@ -186,10 +186,12 @@ namespace LoggerLib.MTK {
                 }
             } catch (LoggerException) {
                 logContext.logState = C_LOG_NOLOGGING;
+                logContext.mtkM.IsLogOrEraseOngoing = false;
                 logContext.postEvent(GpsEvent.LOG_DOWNLOAD_DONE);
                 throw;
             } catch (Exception e) {
                 logContext.logState = C_LOG_NOLOGGING;
+                logContext.mtkM.IsLogOrEraseOngoing = false;
                 logContext.postEvent(GpsEvent.LOG_DOWNLOAD_DONE);
                 LoggerLibUtils.debugInfo("getLogInit", e);
             }
@@ -319,6 +321,7 @@ namespace LoggerLib.MTK {
                                         // A failed write ends the download as canceled and closes
                                         // the stream.
                                         cancelGetLog();
+                                        return;
                                     }
                                     offset += dataToWrite;
                                 }
@@ -448,6 +451,7 @@ namespace LoggerLib.MTK {
 			// Idle is set first so later replies are ignored. Logging restarts only if it was on
 			// before the download, and the result event is posted before LOG_DOWNLOAD_DONE.
 			logContext.logState = C_LOG_NOLOGGING;
+            logContext.mtkM.IsLogOrEraseOngoing = false;
             closeLog();
 			if(logContext.loggingIsActiveBeforeDownload) {
                     logContext.dc.execute(new MTKActionCommand(ActionCommandType.STARTLOG));
@@ -499,13 +503,13 @@ namespace LoggerLib.MTK {
 		
 		private void readLog(int startAddr, int size) {
 		    // A request at the tracked address counts as a retry. Any other address resets the
-		    // count and tracks the current read address, and since tracking starts at 0, a first
-		    // request at 0 already counts once. At three retries nothing is sent and the state
+		    // count and is tracked, and since tracking starts at 0, a first request at 0 already
+		    // counts once. At three retries nothing is sent and the state
 		    // becomes C_LOG_FAILED, which run() turns into LOG_DOWNLOAD_FAIL.
 		    if (startAddr == logContext.previousRecoveryAddress) {
 		        logContext.recoveryTriesCount++;
 		    } else {
-                logContext.previousRecoveryAddress = logContext.logNextReadAddr;
+                logContext.previousRecoveryAddress = startAddr;
 		        logContext.recoveryTriesCount = 0;
 		    }
 		    if (logContext.recoveryTriesCount >= 3) {

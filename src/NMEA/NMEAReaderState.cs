@@ -141,9 +141,11 @@ namespace LoggerLib.NMEA
                         if (ch == '$') /* Start of Protocol */
                         {
                             current_state = nmeaDecoderStates.C_FIELD_STATE;
-                            // The checksum covers the bytes after '$' only.
+                            // The checksum covers the bytes after '$' only. An error of an earlier
+                            // sentence does not clear this one.
                             cmd_buf_p = 0;
                             checksum = 0;
+                            error = null;
                             break;
                         }
                         if (ch != '\n' && ch != '\r')	/* Should not ignore cr or lf */
@@ -160,7 +162,8 @@ namespace LoggerLib.NMEA
                         if (ch == '\n' || ch == '\r')
                         {
                             // A sentence that ends without '*' is accepted without any checksum
-                            // check.
+                            // check, its last field stored as at '*'.
+                            vCmd.Add(Encoding.ASCII.GetString(cmd_buf, 0, cmd_buf_p));
                             current_state = nmeaDecoderStates.C_EOL_STATE;
                             break;
                         }
@@ -257,8 +260,10 @@ namespace LoggerLib.NMEA
 								 */
                                 current_state = nmeaDecoderStates.C_ERROR_STATE;
                             }
-                            /* FALL THROUGH */
-                            current_state = nmeaDecoderStates.C_EOL_STATE;
+                            else
+                            {
+                                current_state = nmeaDecoderStates.C_EOL_STATE;
+                            }
                             break;
                         }
                         error = new NMEAIncompleteException();

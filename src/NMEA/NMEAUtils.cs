@@ -415,7 +415,7 @@ namespace LoggerLib.NMEA
             // VALID_ bit is set here.
             int found = 0;
             if (sNmea[0].Equals(NMEA_GPGSV)
-                && sNmea.Count >= 19) // minimum of one satellite, 4 fields, plus checksum
+                && sNmea.Count >= 8) // minimum of one satellite: the id and 3 fields, plus 4 for the satellite
             {
                 try
                 {

@@ -194,11 +194,11 @@ namespace LoggerLib.Skytraq
         /// </summary>
         void analyseLogBlock(SkytraqLogBlock block)
         {
+            currentPointer += block.data.Length;
             // write into file 
             if (logStream != null)
             {
                 logStream.Write(block.data, 0, block.data.Length);
-                currentPointer += block.data.Length;
                 postEvent(GpsEvent.DOWNLOAD_STATE_CHANGE);
             }
             actOnLogBlockReceived(block);
@@ -260,7 +260,8 @@ namespace LoggerLib.Skytraq
                 {
                     IsLogDownloadOngoing = false;
                 }
-                if (!IsLogDownloadOngoing)
+                // requestLogData has posted the end itself when it found nothing left to ask for.
+                if (!isMore)
                 {
                     notifyDownloadEnded(true);
                 }

@@ -53,7 +53,6 @@ namespace LoggerLib.TELDEVIA
                 // "PTSI002" gives 2. Convert.ToInt32 throws FormatException if the text after PTSI
                 // is not a number.
                 cmd = Convert.ToInt32(sNmea[0].Substring(4));
-                analysed = false;
                 switch (cmd)
                 {
                     case 1:

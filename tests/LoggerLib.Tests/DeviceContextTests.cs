@@ -33,8 +33,9 @@ namespace LoggerLib.Tests
                 dc.SetProperty("interval", 5);
                 dynamic d = dc;
                 d.interval = 6;
+                d.owner = null;
                 d.owner = "Ann";
-                Assert.Equal(new[] {"interval", "interval", "owner"}, changes);
+                Assert.Equal(new[] {"interval", "interval", "owner", "owner"}, changes);
                 Assert.Equal(6, dc.GetProperty("interval"));
                 Assert.Equal("Ann", (string) d.owner);
 

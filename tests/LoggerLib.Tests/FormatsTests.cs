@@ -13,12 +13,13 @@ namespace LoggerLib.Tests
         {
             public readonly List<string> Calls = new List<string>();
             public Action<GPSRecord> OnRecord = r => { };
+            public GPSRecord Fields;
 
             public void addListener(EventHandler<ProgressEventArgs> progressListener) { }
             public void removeListener(EventHandler<ProgressEventArgs> progressListener) { }
             public void writeLogFmtHeader(GPSRecord fmt) { }
             public bool needPassToFindFieldsActivatedInLog() { return false; }
-            public void setActiveFileFields(GPSRecord activeFileFieldsFormat) { }
+            public void setActiveFileFields(GPSRecord activeFileFieldsFormat) { Fields = activeFileFieldsFormat; }
             public bool NextPass() { return false; }
             public void Stop() { Calls.Add("stop"); }
             public void NewTrack() { Calls.Add("new"); }
@@ -64,8 +65,9 @@ namespace LoggerLib.Tests
             builder.PropertyChanged += (s, e) => changes.Add(e.PropertyName);
             builder.SetProperty("weight", 2);
             builder.SetProperty("weight", 2);
+            builder.SetProperty("weight", null);
             builder.SetProperty("weight", 4);
-            Assert.Equal(new[] {"weight", "weight"}, changes);
+            Assert.Equal(new[] {"weight", "weight", "weight"}, changes);
             Assert.Equal(4, builder.GetProperty("weight"));
             Assert.Throws<LoggerException>(() => builder.GetProperty("color"));
         }
@@ -90,14 +92,19 @@ namespace LoggerLib.Tests
                 builder.addLogRecord(At(start + 10, 48.2, 11.6));
                 builder.addLogRecord(At(start + 20, 48.2, 11.6));
                 builder.addLogRecord(At(start + 130, 48.3, 11.7));
+                builder.addLogRecord(At(start + 140, 48.3, 11.8));
 
                 string[] files = Directory.GetFiles(folder);
                 Array.Sort(files, StringComparer.Ordinal);
                 Assert.Equal(new[] {"121426100000AM_48.1_11.5.txt", "121426100210AM_48.3_11.7.txt"}, Array.ConvertAll(files, Path.GetFileName));
                 string[] first = File.ReadAllLines(files[0]);
-                Assert.Single(first);
-                Assert.StartsWith("48.2,11.6,", first[0]);
-                Assert.StartsWith("48.3,11.7,", Assert.Single(File.ReadAllLines(files[1])));
+                Assert.Equal(2, first.Length);
+                Assert.StartsWith("48.1,11.5,", first[0]);
+                Assert.StartsWith("48.2,11.6,", first[1]);
+                string[] second = File.ReadAllLines(files[1]);
+                Assert.Equal(2, second.Length);
+                Assert.StartsWith("48.3,11.7,", second[0]);
+                Assert.StartsWith("48.3,11.8,", second[1]);
             }
             finally
             {
@@ -122,6 +129,8 @@ namespace LoggerLib.Tests
             };
             decoder.toGPSFile(null, file);
             Assert.Equal(new[] {"r1", "r2", "new", "r3", "r4", "end"}, file.Calls);
+            // The fields the records hold, not the decoder's template with its speed.
+            Assert.True(file.Fields.HasLatitude && !file.Fields.HasSpeed);
 
             file = new RecordingFile();
             decoder = new PositionArrayDecoder {Tracks = new[] {new List<GPSRecord> {At(1), At(2)}, new List<GPSRecord> {At(3)}}};

@@ -63,6 +63,11 @@ namespace LoggerLib.Tests
                 Assert.Equal(GpsEvent.LOG_DOWNLOAD_DONE, link.Events.Take());
                 Assert.Equal(link.Logger.Memory.Take(2 * 4096), stream.ToArray());
                 Assert.Equal(2, link.Logger.ReceivedIds.Count(id => id == 0x1D));
+
+                // Without a stream the sector is read all the same, and the download ends.
+                model.initLogDownload(null, 0, 4095, 4096, false);
+                LoggerLink.WaitFor(() => link.Events.Contains(GpsEvent.LOG_DOWNLOAD_SUCCESS), "the download without a stream", 20);
+                Assert.Equal(3, link.Logger.ReceivedIds.Count(id => id == 0x1D));
             }
         }
     }

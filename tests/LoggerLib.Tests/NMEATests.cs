@@ -39,19 +39,12 @@ namespace LoggerLib.Tests
         }
 
         /// <summary>
-        /// The next sentence with fields; a dropped sentence may come out empty.
+        /// The next sentence; a dropped sentence gives no packet.
         /// </summary>
         private static string NextSentence(BlockingCollection<object> packets)
         {
             object packet;
-            while (packets.TryTake(out packet, 2000))
-            {
-                if (((NMEAData) packet).Count != 0)
-                {
-                    return packet.ToString();
-                }
-            }
-            return null;
+            return packets.TryTake(out packet, 2000) ? packet.ToString() : null;
         }
 
         [Fact]
@@ -85,7 +78,7 @@ namespace LoggerLib.Tests
                 Assert.Equal("PTEST,3", NextSentence(packets));
 
                 connection.Receive("$PTEST,4\r\n");
-                Assert.StartsWith("PTEST", NextSentence(packets));
+                Assert.Equal("PTEST,4", NextSentence(packets));
 
                 connection.Receive(Sentence("PTEST," + new string('A', 4351)));
                 Assert.Equal(4351, NextSentence(packets).Length - 6);

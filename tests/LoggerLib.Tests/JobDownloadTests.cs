@@ -89,9 +89,10 @@ namespace LoggerLib.Tests
 
         /// <summary>
         /// Answers each read the library writes with the bytes (address % 251), shifting the first
-        /// answers by 0x800 when asked to, as a logger that lost its place would.
+        /// answer when asked to, and every answer to the resume check at 0x200, by 0x800, as a
+        /// logger that lost its place would.
         /// </summary>
-        private static void answerReads(MemoryConnection connection, int wrongAnswers, System.Threading.CancellationToken stop)
+        private static void answerReads(MemoryConnection connection, bool firstAnswerWrong, System.Threading.CancellationToken stop)
         {
             int answered = 0;
             while (!stop.IsCancellationRequested)
@@ -102,7 +103,7 @@ namespace LoggerLib.Tests
                     int address = Convert.ToInt32(reads[answered].Groups[1].Value, 16);
                     int size = Convert.ToInt32(reads[answered].Groups[2].Value, 16);
                     string data = string.Concat(Enumerable.Range(address, size).Select(a => (a % 251).ToString("X2")));
-                    int shown = answered < wrongAnswers ? address + 0x800 : address;
+                    int shown = (firstAnswerWrong && answered == 0) || address == 0x200 ? address + 0x800 : address;
                     connection.Receive(NMEATests.Sentence(string.Format("PMTK182,8,{0:X8},{1}", shown, data)) + NMEATests.Sentence("PMTK001,182,7,3"));
                 }
                 System.Threading.Thread.Sleep(10);
@@ -120,7 +121,7 @@ namespace LoggerLib.Tests
                 dc.loggerEventHandler += (s, e) => events.Add(e.type);
                 MTKLogDownloadHandler handler = ((MTKModel) dc.deviceModel).mtkLogHandler;
                 var stream = new MemoryStreamAlwaysOpen();
-                var responder = System.Threading.Tasks.Task.Run(() => answerReads(connection, 1, stop.Token));
+                var responder = System.Threading.Tasks.Task.Run(() => answerReads(connection, true, stop.Token));
                 handler.getLogInit(stream, 0, 0x100, 0x800, false, false);
 
                 LoggerLink.WaitFor(() => events.Contains(GpsEvent.LOG_DOWNLOAD_DONE), "the download");
@@ -133,10 +134,20 @@ namespace LoggerLib.Tests
                 events = new System.Collections.Concurrent.BlockingCollection<GpsEvent>();
                 handler.getLogInit(new MemoryStream(new byte[0xF800]), 0, 0x100, 0x800, false, false);
                 LoggerLink.WaitFor(() => events.Contains(GpsEvent.LOG_DOWNLOAD_DONE) && dc.cmdQueue.OutstandingCount == 0, "the canceled download");
-                stop.Cancel();
-                responder.Wait();
                 Assert.Contains(GpsEvent.LOG_DOWNLOAD_CANCELED, events);
                 Assert.DoesNotContain(GpsEvent.LOG_DOWNLOAD_SUCCESS, events);
+
+                // The resume check is answered from the wrong address each time: it is asked three
+                // times, and then the download fails.
+                events = new System.Collections.Concurrent.BlockingCollection<GpsEvent>();
+                stream = new MemoryStreamAlwaysOpen();
+                stream.Write(new byte[0x800], 0, 0x800);
+                handler.getLogInit(stream, 0, 0x100, 0x800, true, false);
+                LoggerLink.WaitFor(() => events.Contains(GpsEvent.LOG_DOWNLOAD_DONE), "the failed check");
+                Assert.Contains(GpsEvent.LOG_DOWNLOAD_FAIL, events);
+                Assert.Equal(3, Regex.Matches(connection.WrittenText, "PMTK182,7,00000200,00000200").Count);
+                stop.Cancel();
+                responder.Wait();
 
                 // Nothing answers now: the read is sent again after each time-out until it was
                 // tried three times, and then the download fails.
@@ -147,28 +158,6 @@ namespace LoggerLib.Tests
                 Assert.Contains(GpsEvent.LOG_DOWNLOAD_FAIL, events);
                 Assert.Equal(3, Regex.Matches(connection.WrittenText.Substring(writtenBefore), "PMTK182,7,00000000,").Count);
                 Assert.False(((MTKModel) dc.deviceModel).IsLogOrEraseOngoing);
-            }
-        }
-
-        [Fact]
-        public void SmartDownloadFailsAfterThreeWrongAnswersToTheCheck()
-        {
-            var connection = new MemoryConnection();
-            var events = new System.Collections.Concurrent.BlockingCollection<GpsEvent>();
-            using (DeviceContext dc = NMEATests.NewContext(connection, new System.Collections.Concurrent.BlockingCollection<object>()))
-            using (var stop = new System.Threading.CancellationTokenSource())
-            {
-                dc.loggerEventHandler += (s, e) => events.Add(e.type);
-                var stream = new MemoryStreamAlwaysOpen();
-                stream.Write(new byte[0x800], 0, 0x800);
-                var responder = System.Threading.Tasks.Task.Run(() => answerReads(connection, int.MaxValue, stop.Token));
-                ((MTKModel) dc.deviceModel).mtkLogHandler.getLogInit(stream, 0, 0x100, 0x800, true, false);
-
-                LoggerLink.WaitFor(() => events.Contains(GpsEvent.LOG_DOWNLOAD_DONE), "the failed check");
-                stop.Cancel();
-                responder.Wait();
-                Assert.Contains(GpsEvent.LOG_DOWNLOAD_FAIL, events);
-                Assert.Equal(3, Regex.Matches(connection.WrittenText, "PMTK182,7,00000200,00000200").Count);
             }
         }
     }

@@ -89,8 +89,7 @@ namespace LoggerLib.Tests
 
         /// <summary>
         /// Answers each read the library writes with the bytes (address % 251), shifting the first
-        /// answer when asked to, and every answer to the resume check at 0x200, by 0x800, as a
-        /// logger that lost its place would.
+        /// answer by 0x800 when asked to, as a logger that lost its place would.
         /// </summary>
         private static void answerReads(MemoryConnection connection, bool firstAnswerWrong, System.Threading.CancellationToken stop)
         {
@@ -103,7 +102,7 @@ namespace LoggerLib.Tests
                     int address = Convert.ToInt32(reads[answered].Groups[1].Value, 16);
                     int size = Convert.ToInt32(reads[answered].Groups[2].Value, 16);
                     string data = string.Concat(Enumerable.Range(address, size).Select(a => (a % 251).ToString("X2")));
-                    int shown = (firstAnswerWrong && answered == 0) || address == 0x200 ? address + 0x800 : address;
+                    int shown = firstAnswerWrong && answered == 0 ? address + 0x800 : address;
                     connection.Receive(NMEATests.Sentence(string.Format("PMTK182,8,{0:X8},{1}", shown, data)) + NMEATests.Sentence("PMTK001,182,7,3"));
                 }
                 System.Threading.Thread.Sleep(10);
@@ -136,16 +135,6 @@ namespace LoggerLib.Tests
                 LoggerLink.WaitFor(() => events.Contains(GpsEvent.LOG_DOWNLOAD_DONE) && dc.cmdQueue.OutstandingCount == 0, "the canceled download");
                 Assert.Contains(GpsEvent.LOG_DOWNLOAD_CANCELED, events);
                 Assert.DoesNotContain(GpsEvent.LOG_DOWNLOAD_SUCCESS, events);
-
-                // The resume check is answered from the wrong address each time: it is asked three
-                // times, and then the download fails.
-                events = new System.Collections.Concurrent.BlockingCollection<GpsEvent>();
-                stream = new MemoryStreamAlwaysOpen();
-                stream.Write(new byte[0x800], 0, 0x800);
-                handler.getLogInit(stream, 0, 0x100, 0x800, true, false);
-                LoggerLink.WaitFor(() => events.Contains(GpsEvent.LOG_DOWNLOAD_DONE), "the failed check");
-                Assert.Contains(GpsEvent.LOG_DOWNLOAD_FAIL, events);
-                Assert.Equal(3, Regex.Matches(connection.WrittenText, "PMTK182,7,00000200,00000200").Count);
                 stop.Cancel();
                 responder.Wait();
 

@@ -100,9 +100,9 @@ namespace LoggerLib
         {
             if (_sp != null)
             {
-                SerialConnection sp_ = _sp;
+                SerialConnection oldSp = _sp;
                 _sp = null; // Prevent possible access to not available connection
-                sp_.DataReceived -= DataReceivedHandler;
+                oldSp.DataReceived -= DataReceivedHandler;
             }
             _sp = newSp;
             if (_sp != null)
@@ -121,10 +121,10 @@ namespace LoggerLib
             {
                 if (state != null)
                 {
-                    object obj;
-                    while ((obj = state.getDataPacket(this)) != null)
+                    object packet;
+                    while ((packet = state.getDataPacket(this)) != null)
                     {
-                        OnRcvdDataPacketEvent(obj);
+                        OnRcvdDataPacketEvent(packet);
                     }
                 }
             }
@@ -172,8 +172,8 @@ namespace LoggerLib
 
         public object GetProperty(string property)
         {
-            object @object;
-            if (!GetProperty(property, out @object))
+            object value;
+            if (!GetProperty(property, out value))
             {
                 throw new LoggerException
                       {
@@ -181,7 +181,7 @@ namespace LoggerLib
                                   string.Format(LoggerLibUtils.l("Device parameter '{0}' is unknown."), property)
                       };
             }
-            return @object;
+            return value;
         }
 
         public bool GetProperty(string property, out object result)
@@ -258,10 +258,10 @@ namespace LoggerLib
 
         private void OnPropertyChanged(string property, object oldValue, object newValue)
         {
-            PropertyChangedEventHandler mph = propertyChangedEvent;
-            if (mph != null)
+            PropertyChangedEventHandler handler = propertyChangedEvent;
+            if (handler != null)
             {
-                mph(this, new PropertyChangedEventArgs(property));
+                handler(this, new PropertyChangedEventArgs(property));
             }
         }
 
@@ -298,10 +298,10 @@ namespace LoggerLib
 
         internal virtual void OnLoggerEvent(LoggerEventArgs args)
         {
-            EventHandler<LoggerEventArgs> mph = loggerEvent;
-            if (mph != null)
+            EventHandler<LoggerEventArgs> handler = loggerEvent;
+            if (handler != null)
             {
-                mph(this, args);
+                handler(this, args);
             }
         }
 
@@ -343,10 +343,10 @@ namespace LoggerLib
                                           type = GpsEvent.EXCEPTION,
                                           arg = e
                                   };
-            EventHandler<LoggerEventArgs> mph = loggerEvent;
-            if (mph != null)
+            EventHandler<LoggerEventArgs> handler = loggerEvent;
+            if (handler != null)
             {
-                mph(this, msg);
+                handler(this, msg);
             }
             EventHandler exceptionHandler = loggerExceptionEvent;
             if (exceptionHandler != null)
@@ -391,7 +391,7 @@ namespace LoggerLib
             }
         }
 
-        private readonly Queue<object> queueRvdPackets = new Queue<object>();
+        private readonly Queue<object> queueRcvdPackets = new Queue<object>();
         private readonly object rcvPacketEventSenderBusy = new object();
 
         // Exit protection
@@ -408,12 +408,12 @@ namespace LoggerLib
             // check.
             lock (evtRcvdPacketEventEmitterExitLock)
             {
-                lock (queueRvdPackets)
+                lock (queueRcvdPackets)
                 {
-                    queueRvdPackets.Enqueue(response);
-                    if (queueRvdPackets.Count > 1)
+                    queueRcvdPackets.Enqueue(response);
+                    if (queueRcvdPackets.Count > 1)
                     {
-                        LoggerLibUtils.debugInfo(string.Format("Enqueued {0}", queueRvdPackets.Count), null);
+                        LoggerLibUtils.debugInfo(string.Format("Enqueued {0}", queueRcvdPackets.Count), null);
                     }
                 }
 
@@ -451,17 +451,17 @@ namespace LoggerLib
             do
             {
                 object response;
-                lock (queueRvdPackets)
+                lock (queueRcvdPackets)
                 {
-                    response = queueRvdPackets.Count == 0 ? null : queueRvdPackets.Dequeue();
+                    response = queueRcvdPackets.Count == 0 ? null : queueRcvdPackets.Dequeue();
                 }
 
-                EventHandler<RcvdDataPacketEventArgs> mph = rcvdDataPacketHandlers;
-                if (response != null && mph != null)
+                EventHandler<RcvdDataPacketEventArgs> handler = rcvdDataPacketHandlers;
+                if (response != null && handler != null)
                 {
                     try
                     {
-                        mph(this, new RcvdDataPacketEventArgs {Packet = response});
+                        handler(this, new RcvdDataPacketEventArgs {Packet = response});
                     }
                     catch (Exception e)
                     {
@@ -471,7 +471,7 @@ namespace LoggerLib
 
                 lock (evtRcvdPacketEventEmitterExitLock)
                 {
-                    hasMore = queueRvdPackets.Count != 0;
+                    hasMore = queueRcvdPackets.Count != 0;
                     if (!hasMore)
                     {
                         Monitor.Exit(rcvPacketEventSenderBusy);

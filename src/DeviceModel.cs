@@ -79,9 +79,9 @@ namespace LoggerLib
                     result = true;
                 }
             }
-            catch (Exception exw)
+            catch (Exception ex)
             {
-                LoggerLibUtils.debugInfo("AnalyzeNMEA", exw);
+                LoggerLibUtils.debugInfo("AnalyzeNMEA", ex);
             }
             return result;
         }

@@ -47,7 +47,7 @@ namespace LoggerLib
         private const float HAS_SPEED = 0;
         private const float NO_HEADING = -100000;
         private const float HAS_HEADING = 0;
-        private const float NO_GEIOD = -100000;
+        private const float NO_GEOID = -100000;
         private const float HAS_GEOID = 0;
         private const int NO_LOGCONSTRAINT = 0;
         private const int NO_XDOP = -1;
@@ -59,7 +59,7 @@ namespace LoggerLib
         private const int NO_NSAT = -1;
         private const int HAS_NSAT = 0;
         private const int NO_MILLISECOND = -1;
-        private const int HAS_MILISECOND = 0;
+        private const int HAS_MILLISECOND = 0;
         private const int NO_DISTANCE = -1;
         private const int HAS_DISTANCE = 0;
 
@@ -103,7 +103,7 @@ namespace LoggerLib
 
         private double distance = NO_DISTANCE;
 
-        private float geoid = NO_GEIOD;
+        private float geoid = NO_GEOID;
 
         private int recCount = NO_RECCOUNT;
 
@@ -391,7 +391,7 @@ namespace LoggerLib
 
             if (a.HasRcr && b.HasRcr) r.Rcr = HAS_RCR;
 
-            if (a.HasMillisecond && b.HasMillisecond) r.Millisecond = HAS_MILISECOND;
+            if (a.HasMillisecond && b.HasMillisecond) r.Millisecond = HAS_MILLISECOND;
 
             if (a.HasDistance && b.HasDistance) r.Distance = HAS_DISTANCE;
 
@@ -471,7 +471,7 @@ namespace LoggerLib
             if ((logFormat & LoggerConstants.LOCOSYS_LOG_SNR) != 0) r.Snr = new int[0];
 
             if ((logFormat & LoggerConstants.LOCOSYS_LOG_RCR) != 0) r.Rcr = HAS_RCR;
-            if ((logFormat & LoggerConstants.LOCOSYS_LOG_MILLISECOND) != 0) r.Millisecond = HAS_MILISECOND;
+            if ((logFormat & LoggerConstants.LOCOSYS_LOG_MILLISECOND) != 0) r.Millisecond = HAS_MILLISECOND;
 
             if ((logFormat & LoggerConstants.LOCOSYS_LOG_DISTANCE) != 0) r.Distance = HAS_DISTANCE;
 
@@ -605,7 +605,7 @@ namespace LoggerLib
 
         public bool HasGeoid
         {
-            get { return (Geoid != NO_GEIOD); }
+            get { return (Geoid != NO_GEOID); }
         }
 
         public bool HasLogDistance

@@ -27,7 +27,7 @@ namespace LoggerLib.Formats
         private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
         private int trackSepTime;
         private GPSRecord activeFields;
-        private DateTime t;
+        private DateTime recordTime;
         private bool needsToSplitTrack;
         private bool IsTrackSplitOnLogOn;
         private bool IsOneFilePerDay;
@@ -67,8 +67,8 @@ namespace LoggerLib.Formats
         /// </summary>
         public object GetProperty(string property)
         {
-            object @object;
-            if (!GetProperty(property, out @object))
+            object value;
+            if (!GetProperty(property, out value))
             {
                 //Unknown property
                 throw new LoggerException
@@ -77,7 +77,7 @@ namespace LoggerLib.Formats
                                   string.Format(LoggerLibUtils.l("Builder '{0}' is unknown."), property)
                       };
             }
-            return @object;
+            return value;
         }
 
         public bool GetProperty(string property, out object result)
@@ -137,10 +137,10 @@ namespace LoggerLib.Formats
 
         private void OnPropertyChanged(string property, object oldValue, object newValue)
         {
-            PropertyChangedEventHandler mph = propertyChangedEvent;
-            if (mph != null)
+            PropertyChangedEventHandler handler = propertyChangedEvent;
+            if (handler != null)
             {
-                mph(this, new PropertyChangedEventArgs(property));
+                handler(this, new PropertyChangedEventArgs(property));
             }
         }
 
@@ -169,10 +169,10 @@ namespace LoggerLib.Formats
 
         protected void OnProgress(int start, int end, int current)
         {
-            EventHandler<ProgressEventArgs> mph = Progress;
-            if (mph != null)
+            EventHandler<ProgressEventArgs> handler = Progress;
+            if (handler != null)
             {
-                mph(this, new ProgressEventArgs(start, end, current));
+                handler(this, new ProgressEventArgs(start, end, current));
             }
         }
 
@@ -272,14 +272,14 @@ namespace LoggerLib.Formats
             needsToSplitTrack = r.IsLogOn && IsTrackSplitOnLogOn;
             if (r.HasUtc)
             {
-                t = r.UTCDateTime;
+                recordTime = r.UTCDateTime;
                 if (IsOneFilePerDay || IsOneFilePerTrack)
                 {
                     // Packs the date into one integer: day in bits 0-6, month in bits 7-13, year
                     // above. Month 3, day 5 gives 3*128+5 = 389. One more year adds 16384, more
                     // than any month/day value (at most 12*128+31 = 1567), so later dates always
                     // compare greater.
-                    date = (t.Year << 14) + (t.Month << 7) + t.Day;
+                    date = (recordTime.Year << 14) + (recordTime.Month << 7) + recordTime.Day;
                     isNewDate = date > previousDate;
                 }
                 // A separation time of 0 turns off gap-based track splitting.
@@ -300,7 +300,7 @@ namespace LoggerLib.Formats
                     previousDate = date;
                     // A year no later than 2000, the first day of 1970 included, is treated as an
                     // unset clock.
-                    if (r.HasUtc && t.Year <= 2000)
+                    if (r.HasUtc && recordTime.Year <= 2000)
                     {
                         // ignore GPS time logged before RTC is set.
                         dateWasSet = false;

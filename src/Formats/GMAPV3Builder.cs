@@ -221,7 +221,7 @@ namespace LoggerLib.Formats
 		/// <param name="r">the record</param>
 		public override void WriteRecord(GPSRecord r)
 		{
-			String strTimeStamp = "";
+			String trackFileName = "";
 
 			// Both copies hold the previous record's time. previousDateTime is restored below when
 			// the position does not change.
@@ -236,7 +236,7 @@ namespace LoggerLib.Formats
 			// Name pattern MMddyyhhmmsstt uses a 12-hour clock plus an AM/PM designator, so the
 			// same clock time in the morning and afternoon gives different names. Latitude and
 			// longitude are formatted in the current culture.
-			strTimeStamp = VariableLibrary.currentDirectory + Path.DirectorySeparatorChar + Convert.ToDateTime(r.LocalDateTime).ToString("MMddyyhhmmsstt") + "_" + r.Latitude + "_" + r.Longitude + ".txt";
+			trackFileName = VariableLibrary.currentDirectory + Path.DirectorySeparatorChar + Convert.ToDateTime(r.LocalDateTime).ToString("MMddyyhhmmsstt") + "_" + r.Latitude + "_" + r.Longitude + ".txt";
 
 			// The append writer below needs the folder to exist.
 			if (!Directory.Exists(VariableLibrary.currentDirectory))
@@ -246,7 +246,7 @@ namespace LoggerLib.Formats
 
 			if (VariableLibrary.currentTrackTextFileName == null)
 			{
-				VariableLibrary.currentTrackTextFileName = strTimeStamp;
+				VariableLibrary.currentTrackTextFileName = trackFileName;
 				// FileMode.Create truncates only an existing file of that name to one empty line.
 				// A new file is first created by the append writer.
 				if (File.Exists(VariableLibrary.currentTrackTextFileName))
@@ -266,7 +266,7 @@ namespace LoggerLib.Formats
 			{
 				// TrackNum also counts the split made on the first record.
 				TrackNum = TrackNum + 1;
-				VariableLibrary.currentTrackTextFileName = strTimeStamp;
+				VariableLibrary.currentTrackTextFileName = trackFileName;
 
 				if (File.Exists(VariableLibrary.currentTrackTextFileName))
 				{
@@ -293,14 +293,14 @@ namespace LoggerLib.Formats
 				string Date = r.LocalDateTime.ToString();
 				string Elapsed = "0";
 				string kph = r.Speed.ToString();
-				string mph = r.Rcr.ToString();
+				string rcr = r.Rcr.ToString();
 
 				//this is the location and date being written to a text file
-				using (StreamWriter myFile = new StreamWriter(VariableLibrary.currentTrackTextFileName, true))
+				using (StreamWriter trackFile = new StreamWriter(VariableLibrary.currentTrackTextFileName, true))
 				{
 					// Columns are latitude, longitude, local time, a constant 0, Speed and
 					// Rcr.
-					myFile.WriteLine(Lat + "," + Long + "," + Date + "," + Elapsed + "," + kph + "," + mph);
+					trackFile.WriteLine(Lat + "," + Long + "," + Date + "," + Elapsed + "," + kph + "," + rcr);
 				}
 			}
 			else

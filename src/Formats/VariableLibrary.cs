@@ -116,14 +116,14 @@ namespace LoggerLib.Formats
         /// </summary>
         public static string[,] trackDistances = new string[50, 3];
 
-        public static string GetTrackDistances(int value1, int value2)
+        public static string GetTrackDistances(int row, int column)
         {
-            return trackDistances[value1, value2];
+            return trackDistances[row, column];
         }
 
-        public static void SetTrackDistances(int value1, int value2, string value3)
+        public static void SetTrackDistances(int row, int column, string distance)
         {
-            trackDistances[value1, value2] = value3;
+            trackDistances[row, column] = distance;
         }
 
         public static Guid currentguid;

@@ -574,13 +574,13 @@ namespace LoggerLib.MTK {
             /// </summary>
             public int logRequestAhead {
                 get {
-                    object loRaObj;
-                    dc.GetProperty(PARAM_LOG_REQUEST_AHEAD, out loRaObj);
-                    int re = 0;
-                    if (loRaObj != null) {
-                        re = (int) loRaObj;
+                    object value;
+                    dc.GetProperty(PARAM_LOG_REQUEST_AHEAD, out value);
+                    int ahead = 0;
+                    if (value != null) {
+                        ahead = (int) value;
                     }
-                    return re;
+                    return ahead;
                 }
             }
             

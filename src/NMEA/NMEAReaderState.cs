@@ -49,7 +49,7 @@ namespace LoggerLib.NMEA
         public object getDataPacket(DeviceContext context)
         {
             object result = null;
-            result = myGetResponse(context);
+            result = getResponse(context);
             return result;
         }
 
@@ -79,7 +79,7 @@ namespace LoggerLib.NMEA
         /// 
         /// sets the gps record on a valid CMD
         /// </summary>
-        NMEAData myGetResponse(DeviceContext context)
+        NMEAData getResponse(DeviceContext context)
         {
             // Errors are recorded only to clear the collected fields; they are never thrown.
             LoggerException error = null;

@@ -7,7 +7,7 @@ namespace LoggerLib.NMEA
 {
     internal static class NMEAUtils
     {
-        private const double KNOT_PER_KMH = 1.852;
+        private const double KMH_PER_KNOT = 1.852;
 
         private const int SECS_PER_DAY = 86400;
 
@@ -191,7 +191,7 @@ namespace LoggerLib.NMEA
                     if (sNmea[7].Length != 0) //speed
                     {
                         // The factor 1.852 turns knots into km/h. Example: 10 knots gives 18.52.
-                        gpsRec.Speed = float.Parse(sNmea[7], CultureInfo.InvariantCulture) * (float)KNOT_PER_KMH; // remember the speed is normally in knots 
+                        gpsRec.Speed = float.Parse(sNmea[7], CultureInfo.InvariantCulture) * (float)KMH_PER_KNOT; // remember the speed is normally in knots 
                         found |= VALID_SPEED;
                     }
                 }

@@ -5,7 +5,7 @@ using LoggerLib.Cmds;
 namespace LoggerLib.Skytraq
 {
     /// <summary>
-    /// Skytraq Vemus6 specific model. It does most of the handling of GPS specific messages.
+    /// Skytraq Venus6 specific model. It does most of the handling of GPS specific messages.
     /// </summary>
     public class SkytraqVenus6Model : DeviceModel
     {
@@ -87,7 +87,7 @@ namespace LoggerLib.Skytraq
         /// <summary>
         /// The first body byte is the id of the command being answered. An empty body is ignored.
         /// </summary>
-        void handleAcknowledge(SkytraqTransportMessageModel msg, bool param1)
+        void handleAcknowledge(SkytraqTransportMessageModel msg, bool isAcknowledged)
         {
             byte[] b = msg.MessageBody;
             if (b.Length >= 1)

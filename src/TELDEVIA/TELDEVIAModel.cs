@@ -63,11 +63,11 @@ namespace LoggerLib.TELDEVIA
                     case 2:
                         if (sNmea.Count == 3)
                         {
-                            int _msgid = -1;
-                            // int.TryParse sets _msgid to 0 on failure, so a non-numeric id is
+                            int msgId = -1;
+                            // int.TryParse sets msgId to 0 on failure, so a non-numeric id is
                             // handled like id 0.
-                            int.TryParse(sNmea[1], out _msgid);
-                            switch (_msgid)
+                            int.TryParse(sNmea[1], out msgId);
+                            switch (msgId)
                             {
                                 case 0:
                                     // The name is stored in the context before the event is

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Linq;
 using LoggerLib.Cmds;
 using LoggerLib.NMEA;
 
@@ -65,7 +64,7 @@ namespace LoggerLib
                 {
                     LoggerLibUtils.debugInfo("Problem - report NMEA is 0 length", null);
                 }
-                else if ((sNmea[0].Length != 0) && (sNmea[0].First() == 'G'))
+                else if ((sNmea[0].Length != 0) && (sNmea[0][0] == 'G'))
                 {
                     //we presume it is NMEA here
                     if (sNmea[0].StartsWith("GPGGA"))

@@ -40,7 +40,7 @@ namespace LoggerLib
         private const int NO_RECCOUNT = -1;
         private const int HAS_RECCOUNT = 0;
         private const int NO_VALID = -1;
-        private const int HAS_VALID = 0; // 0
+        private const int HAS_VALID = 0;
         private const float NO_HEIGHT = -100000;
         private const float HAS_HEIGHT = 0;
         private const float NO_SPEED = -100000;
@@ -125,14 +125,14 @@ namespace LoggerLib
         /// Absent gives NONE. Enum.TryParse accepts any numeric string, so an undefined number
         /// comes back as a cast value rather than UNKNOWN.
         /// </summary>
-        public LoggerLib.MTK.MTKConstants.ValidType ValidType
+        public MTKConstants.ValidType ValidType
         {
             get
             {
                 if (HasValid)
                 {
-                    LoggerLib.MTK.MTKConstants.ValidType vt;
-                    if (Enum.TryParse<LoggerLib.MTK.MTKConstants.ValidType>(valid.ToString(), out vt))
+                    MTKConstants.ValidType vt;
+                    if (Enum.TryParse<MTKConstants.ValidType>(valid.ToString(), out vt))
                         return vt;
                     else
                         return MTKConstants.ValidType.UNKNOWN;
@@ -685,7 +685,7 @@ namespace LoggerLib
         {
             get
             {
-                return tzInfo != null ? TimeZoneInfo.ConvertTime(UTCDateTime, tzInfo) : UTCDateTime.ToLocalTime(); ;
+                return tzInfo != null ? TimeZoneInfo.ConvertTime(UTCDateTime, tzInfo) : UTCDateTime.ToLocalTime();
             }
         }
 
@@ -700,7 +700,6 @@ namespace LoggerLib
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder(100);
-            sb.Clear();
             sb.Append("CNT:" + RecCount);
             if (HasUtc)
                 sb.AppendFormat("\nUTC:{0}({1})", UTCDateTime, Utc);
@@ -744,7 +743,7 @@ namespace LoggerLib
             Longitude = r.Longitude;
 
             Height = r.Height;
-            Speed = r.Speed; ;
+            Speed = r.Speed;
             Heading = r.Heading;
 
             DSTA = r.DSTA;
@@ -806,7 +805,7 @@ namespace LoggerLib
             {
                 var calc = GeodeticCalculator.CalculateGeodeticCurve(Ellipsoid.WGS84,
                     this, toPosition);
-                distance = (double)(calc.EllipsoidalDistance / 1000); // in meters => kilometers
+                distance = calc.EllipsoidalDistance / 1000; // in meters => kilometers
             }
 
             return distance;

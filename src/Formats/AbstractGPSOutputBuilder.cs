@@ -339,7 +339,6 @@ namespace LoggerLib.Formats
                     }
                 }
             }
-            return;
         }
 
         protected virtual void WriteFileHeader(string Name)

@@ -221,22 +221,19 @@ namespace LoggerLib.Formats
 		/// <param name="r">the record</param>
 		public override void WriteRecord(GPSRecord r)
 		{
-			String trackFileName = "";
-
-			// Both copies hold the previous record's time. previousDateTime is restored below when
-			// the position does not change.
+			// Holds the previous record's time. It is restored below when the position does not
+			// change.
 			DateTime previousDateTime = this.time;
-			DateTime currentTime = this.time;
 
 			this.time = r.LocalDateTime;
 			// On the first record, time is still default(DateTime), so delta is huge and the split
 			// branch runs as well.
-			TimeSpan delta = this.time - currentTime;
+			TimeSpan delta = this.time - previousDateTime;
 
 			// Name pattern MMddyyhhmmsstt uses a 12-hour clock plus an AM/PM designator, so the
 			// same clock time in the morning and afternoon gives different names. Latitude and
 			// longitude are formatted in the current culture.
-			trackFileName = VariableLibrary.currentDirectory + Path.DirectorySeparatorChar + Convert.ToDateTime(r.LocalDateTime).ToString("MMddyyhhmmsstt") + "_" + r.Latitude + "_" + r.Longitude + ".txt";
+			String trackFileName = VariableLibrary.currentDirectory + Path.DirectorySeparatorChar + r.LocalDateTime.ToString("MMddyyhhmmsstt") + "_" + r.Latitude + "_" + r.Longitude + ".txt";
 
 			// The append writer below needs the folder to exist.
 			if (!Directory.Exists(VariableLibrary.currentDirectory))

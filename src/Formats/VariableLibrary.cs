@@ -23,7 +23,7 @@ namespace LoggerLib.Formats
                 }
                 else
                 {
-                    return Convert.ToDecimal(.75);
+                    return 0.75m;
                 }
             }
             set

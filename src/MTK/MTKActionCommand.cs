@@ -273,8 +273,6 @@ namespace LoggerLib.MTK
         {
             // Builds 19 period slots and sets slots 1, 3, 4, 5 and 16 to 1; the rest stay 0.
             int[] periods = new int[19];
-            for (int i = 0; i < 19;i++ )
-                periods[i] = 0;
             periods[1] = 1;
             periods[3] = 1;
             periods[4] = 1;

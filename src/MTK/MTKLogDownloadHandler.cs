@@ -93,21 +93,20 @@ namespace LoggerLib.MTK {
         private void realDownloadStart() {
             try {
                 // Resume needs at least 1024 bytes, because the check block ends at byte 1023.
-                if (logContext.isSmart && logContext.logStream.Length > 0 && logContext.logStream.Length >= 1024) {
+                if (logContext.isSmart && logContext.logStream.Length >= 1024) {
 
                     int lastMegStart = 0;
                     bool dataFound;
 
                     byte[] buf = new byte[1024];
                     do {
-                        buf = new byte[1024];
                         logContext.logStream.Seek(lastMegStart, SeekOrigin.Begin); // start of the block
                         int n = logContext.logStream.Read(buf, 0, buf.Length);
                         dataFound = n >= 2;
                         if(dataFound)
                             dataFound = (buf[0] != 0xff || buf[1] != 0xff);
                         if(dataFound) {
-                            lastMegStart += 0x00000 + 0x10000; // next block to look for data
+                            lastMegStart += 0x10000; // next block to look for data
                             // & 0x7fff0000 rounds the stream length down to a 64 KiB boundary.
                             dataFound = (lastMegStart) <= (logContext.logStream.Length & 0x7fff0000);
                         }
@@ -325,7 +324,7 @@ namespace LoggerLib.MTK {
                                     }
                                     offset += dataToWrite;
                                 }
-                                logContext.logNextReadAddr = logContext.logNextReadAddr + parsedDataLength;
+                                logContext.logNextReadAddr += parsedDataLength;
                                 if (logContext.getFullLogBlocks) {
                                     // True when the data starts at or crosses a 64 KiB boundary,
                                     // and & binds after -, so offsetMsgEnd is that boundary's
@@ -334,7 +333,7 @@ namespace LoggerLib.MTK {
                                     // size. Example: data at 0x20000 extends the end to 0x3FFFF.
                                     if (((startAddr - 1 + parsedDataLength) & 0x7fff0000) >= startAddr) {
                                         int offsetMsgEnd = 0xffff & 0x10000 - (startAddr & 0xffff); // special treatment for end-of-meg message, otherwise this will not end
-                                        if (((logContext.readDataBuffer[offsetMsgEnd] & 0xff) != 0xff) || ((logContext.readDataBuffer[offsetMsgEnd + 1] & 0xff) != 0xff)) {
+                                        if ((logContext.readDataBuffer[offsetMsgEnd] != 0xff) || (logContext.readDataBuffer[offsetMsgEnd + 1] != 0xff)) {
                                             int readCompleteBlockTo = (startAddr & 0x7fff0000) + 131072 - 1; // two megs
                                             if (readCompleteBlockTo > logContext.mtkM.MemSize - 1) {
                                                 readCompleteBlockTo = logContext.mtkM.MemSize - 1;
@@ -418,9 +417,8 @@ namespace LoggerLib.MTK {
         public void replyToOkToOverwrite(bool overwrite) {
             if (logContext.logState == C_LOG_DATA_NOT_SAME_WAITING_FOR_REPLY) {
                 if (overwrite) {
-                    Stream oStream = logContext.logStream;
-                    oStream.Seek(0, SeekOrigin.Begin);
-                    oStream.SetLength(0);
+                    logContext.logStream.Seek(0, SeekOrigin.Begin);
+                    logContext.logStream.SetLength(0);
                     logContext.logNextReadAddr = 0;
                     logContext.logState = C_LOG_ACTIVE;
                 } else {

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.Collections.Concurrent;
 
@@ -48,9 +47,7 @@ namespace LoggerLib.NMEA
         /// </summary>
         public object getDataPacket(DeviceContext context)
         {
-            object result = null;
-            result = getResponse(context);
-            return result;
+            return getResponse(context);
         }
 
         public void exitState(DeviceContext context)
@@ -84,8 +81,7 @@ namespace LoggerLib.NMEA
             // Errors are recorded only to clear the collected fields; they are never thrown.
             LoggerException error = null;
             SerialConnection sp = context.sp;
-            bool isConnected;
-            isConnected = sp.IsConnected;
+            bool isConnected = sp.IsConnected;
 
             // if the last packet found was valid, then reset
             if (current_state == nmeaDecoderStates.C_FOUND_STATE)
@@ -119,7 +115,7 @@ namespace LoggerLib.NMEA
                             isConnected = false;
                             if (IsIgnorePositionNMEA)
                             {
-                                isConnected = vCmd.ElementAt(0).StartsWith("GP");
+                                isConnected = vCmd[0].StartsWith("GP");
                             }
                             // stop processing if a valid packet has been found
                             break;

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Linq;
 using System.Text;
 
 namespace LoggerLib.NMEA
@@ -64,7 +63,7 @@ namespace LoggerLib.NMEA
                        + Int32.Parse(nmeaTimeStr.Substring(2, 2)) * 60
                        + Int32.Parse(nmeaTimeStr.Substring(4, 2));
                 setTime(gpsRec, time);
-                if (nmeaTimeStr.ElementAt(6) == '.')
+                if (nmeaTimeStr[6] == '.')
                 {
                     gpsRec.Millisecond = Int32.Parse((nmeaTimeStr.Substring(7) + "000").Substring(0, 3));
                     return true;
@@ -130,10 +129,6 @@ namespace LoggerLib.NMEA
                 return result;
             }
             result = analyzeGPGSV(sNmea, gpsRec);
-            if (result != 0)
-            {
-                return result;
-            }
             return result;
         }
 
@@ -242,7 +237,6 @@ namespace LoggerLib.NMEA
                 buf.Append(sNmea[i]);
             }
             LoggerLibUtils.debugInfo(buf.ToString(), e);
-            buf = null; // clean up
         }
 
         /// <summary>

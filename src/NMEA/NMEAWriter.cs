@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using LoggerLib.Cmds;
 
@@ -32,19 +31,17 @@ namespace LoggerLib.NMEA
                 {
                     // The cast keeps only the low byte of each character, so non-ASCII text
                     // changes the checksum.
-                    check_sum ^= (Byte)packetNoCheckSum.ElementAt(i);
+                    check_sum ^= (Byte)packetNoCheckSum[i];
                 }
 
                 try
                 {
-                    packetWithCheckSum.Clear();
                     packetWithCheckSum.Append('$');
                     packetWithCheckSum.Append(packetNoCheckSum);
                     packetWithCheckSum.Append('*');
                     packetWithCheckSum.Append(check_sum.ToString("X2"));
                     packetWithCheckSum.Append(EOL_BYTES);
-                    string strToSend = packetWithCheckSum.ToString();
-                    sc.Write(strToSend);
+                    sc.Write(packetWithCheckSum.ToString());
                 }
                 catch (Exception ex)
                 {

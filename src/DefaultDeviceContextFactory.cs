@@ -11,11 +11,11 @@ namespace LoggerLib {
     public class DefaultDeviceContextFactory : DeviceContextFactoryInterface {
 
         public DeviceContext GetInstance(string deviceType, string deviceReference) {
-            if ("skytraq6".Equals(deviceType)) {
+            if (DeviceContext.DEVICE_TYPE_SKYTRAQ_VENUS6.Equals(deviceType)) {
                 return new SkytraqVenus6DeviceContext(deviceType, deviceReference);
-            } else if ("transystem".Equals(deviceType)) {
+            } else if (DeviceContext.DEVICE_TYPE_TRANSYSTEM.Equals(deviceType)) {
                 return new MTKDeviceContext(deviceType, deviceReference);
-            } else if ("teldevia".Equals(deviceType)) {
+            } else if (DeviceContext.DEVICE_TYPE_TELDEVIA.Equals(deviceType)) {
                 return new TELDEVIADeviceContext(deviceType, deviceReference);
             } else {
                 throw new LoggerException() {Message = string.Format("Device payloadType '{0}' unknown", deviceType)};
@@ -26,7 +26,7 @@ namespace LoggerLib {
         /// Must list the same names as GetInstance, or a claimed type would throw there.
         /// </summary>
         public bool CanHandle(string deviceType) {
-            return "skytraq6".Equals(deviceType) || "transystem".Equals(deviceType) || "teldevia".Equals(deviceType);
+            return DeviceContext.DEVICE_TYPE_SKYTRAQ_VENUS6.Equals(deviceType) || DeviceContext.DEVICE_TYPE_TRANSYSTEM.Equals(deviceType) || DeviceContext.DEVICE_TYPE_TELDEVIA.Equals(deviceType);
         }
     }
 }

@@ -610,17 +610,17 @@ namespace LoggerLib
 
         public bool HasLogDistance
         {
-            get { return (LogDistance != 0); }
+            get { return (LogDistance != NO_LOGCONSTRAINT); }
         }
 
         public bool HasLogPeriod
         {
-            get { return (LogPeriod != 0); }
+            get { return (LogPeriod != NO_LOGCONSTRAINT); }
         }
 
         public bool HasLogSpeed
         {
-            get { return LogSpeed != 0; }
+            get { return LogSpeed != NO_LOGCONSTRAINT; }
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ namespace LoggerLib.TELDEVIA
     {
         public TELDEVIAGetModelID()
         {
-            NmeaString = string.Format("PTSI{0:000},{1}", TELDEVIAConstants.TELDEVIA_CMD_Q_MODEL, "TELDEVIA");
+            NmeaString = string.Format("PTSI{0:000},{1}", TELDEVIAConstants.TELDEVIA_CMD_Q_MODEL, TELDEVIAConstants.TELDEVIA_CMD_Q_MODEL_PARAM);
         }
 
         public override bool IsAck(string NMEA)

@@ -55,12 +55,12 @@ namespace LoggerLib.TELDEVIA
                 cmd = Convert.ToInt32(sNmea[0].Substring(4));
                 switch (cmd)
                 {
-                    case 1:
+                    case TELDEVIAConstants.TELDEVIA_CMD_DT_MODEL:
                         if (sNmea.Count == 2)
                             device = sNmea[1];
 
                         break;
-                    case 2:
+                    case TELDEVIAConstants.TELDEVIA_CMD_USER_ID_STR:
                         if (sNmea.Count == 3)
                         {
                             int msgId = -1;
